@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using Microsoft.Win32;
+
+namespace RalreLix
+{
+    static class Common
+    {
+        /// <summary>
+        /// Start-of-text, end-of-text and field-separator ASCII control bytes used to frame
+        /// messages.
+        /// </summary>
+        public const byte CAT_STX = 0x02;
+        public const byte CAT_ETX = 0x03;
+        public const byte CAT_FS = 0x1C;
+
+        /// <summary>
+        /// Keys are error codes; values are the texts reported for them.
+        /// </summary>
+        public static readonly Dictionary<string, string> ErrorCodes = new Dictionary<string, string>()
+        {
+            // 벤에게 응답전문을 요청했지만, 어떠한 이유로 실패함
+            {"E10", "원캡 통신 오류"}
+        };
+    }
+}
