@@ -19,7 +19,13 @@ namespace RalreLix
         public static readonly Dictionary<string, string> ErrorCodes = new Dictionary<string, string>()
         {
             // 벤에게 응답전문을 요청했지만, 어떠한 이유로 실패함
-            {"E10", "원캡 통신 오류"}
+            {"E10", "원캡 통신 오류"},
+            // 요청이 callback, REQ 두 파라미터가 아님
+            {"E11", "요청 파라미터 오류"},
+            // callback 이름이 없거나 올바르지 않음
+            {"E12", "callback 이름 오류"},
+            // REQ 파라미터가 없음
+            {"E13", "REQ 파라미터 없음"}
         };
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Net.Sockets;
-using ValvitraOneCAP;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
