@@ -78,7 +78,7 @@ namespace RalreLix
                 }
             }
 
-            String subAmt = "";
+            String subAmt = valvitraInput.amt;
 
             //면세금액 입력시 면세금액 및 총액 변경
            
@@ -103,9 +103,13 @@ namespace RalreLix
                     {
                         double ratio = 10;
                         int amt = Convert.ToInt32(valvitraInput.amt);
+                        int src_amt = amt;
+                        if (valvitraInput.tax_free.Length > 0)
+                        {
+                            amt = amt - Convert.ToInt32(valvitraInput.tax_free);
+                        }
 
                         int tax = (int)(((double)ratio * amt) / ((double)ratio + 100));
-                        int src_amt = amt;
                         amt = amt - tax;
                         valvitraInput.amt = Convert.ToString(amt);
                         valvitraInput.tax = Convert.ToString(tax);
@@ -115,7 +119,8 @@ namespace RalreLix
                 }
                 else if ("F".Equals(valvitraInput.tax))
                 {
-                    valvitraInput.tax_free = valvitraInput.tax;
+                    valvitraInput.tax_free = valvitraInput.amt;
+                    valvitraInput.amt = "0";
                     valvitraInput.tax = "0";
                 }else{
                     valvitraInput.tax = valvitraInput.tax.Replace("M","");
@@ -352,12 +357,12 @@ namespace RalreLix
                     valvitraInput.cardInput = "A"; 
 
                     outputData = STX + HTTPServer.transCodeDic[valvitraInput.trans_code]
-                                      + SE + "B" + valvitraInput.amt + valvitraInput.tax //총합
+                                      + SE + "B" + Convert.ToString(Convert.ToInt32(valvitraInput.amt) + (valvitraInput.tax.Length > 0 ? Convert.ToInt32(valvitraInput.tax) : 0)) //총합
                                       + SE + "T" + valvitraInput.servfee
                                       + SE + "b"
                                       + SE + "f" + valvitraInput.tax_free //면세
-                                      + valvitraInput.track2data
-                                      + valvitraInput.credit_month;
+                                      + SE + "q" + valvitraInput.track2data
+                                      + SE + "j" + valvitraInput.credit_month;
                 }
                 else if ("J4".Equals(valvitraInput.trans_code)) {
                     valvitraInput.isSign = "N";
@@ -373,8 +378,8 @@ namespace RalreLix
                                       + SE + "B" + subAmt  //변경전 금액
                                       + SE + "C" + valvitraInput.cancel_date //승인년월일
                                       + SE + "a" + valvitraInput.approve_num //승인번호
-                                      + valvitraInput.track2data
-                                      + valvitraInput.credit_month;                   
+                                      + SE + "q" + valvitraInput.track2data
+                                      + SE + "j" + valvitraInput.credit_month;                   
                 }
                 else if ("C1".Equals(valvitraInput.trans_code))
                 {

@@ -33,7 +33,7 @@ namespace RalreLix
                 httpServer.ErrorRecv("E11");
                 return;
             }
-            int callbackIdx = rawurl.IndexOf("callback=");
+            int callbackIdx = transUrlSplit[0].IndexOf("callback=");
             if (callbackIdx == -1)
             {
                 httpServer.ErrorRecv("E12");
@@ -142,7 +142,7 @@ namespace RalreLix
                 {
                     transferSock.Send(send_data);
                     int recv_length = transferSock.Receive(recv_data, 0, recv_data.Length, SocketFlags.None);
-                    if (makeLRC(recv_data, recv_length - 1) != recv_data[recv_length - 1])
+                    if (recv_length < 1 || makeLRC(recv_data, recv_length - 1) != recv_data[recv_length - 1])
                     {
                         ErrorRes("E10", "");
                         httpServer.callTextEventHandler("[ERROR] : Receive LRC Error ");

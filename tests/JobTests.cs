@@ -31,12 +31,14 @@ namespace RalreLix.Tests
             }
         }
 
-        [Fact]
-        public void cancelsWithTheOriginalDateAndApprovalNumber()
+        [Theory]
+        [InlineData("A")]
+        [InlineData("M100")]
+        public void cancelsWithTheOriginalDateAndApprovalNumber(string tax)
         {
             using (OneCapPeer peer = new OneCapPeer(frame("D4", "000", "B1100", "a12345678")))
             {
-                JObject answer = Pos.call(Pos.req(0, "D4", 1, "00", 2, "1100", 3, "00", 4, "261201", 5, "12345678", 12, "A", 21, TRACK2));
+                JObject answer = Pos.call(Pos.req(0, "D4", 1, "00", 2, "1100", 3, "00", 4, "261201", 5, "12345678", 12, tax, 21, TRACK2));
                 Assert.Equal(string.Join(FS.ToString(), STX + "D4", "B1100", "C1201", "a12345678", "j00",
                     "qAPPQ0214518123412341234=2512"), peer.request);
                 Assert.Equal("00", (string)answer["SUC"]);

@@ -30,9 +30,10 @@ namespace RalreLix.Tests
         }
 
         [Theory]
-        [InlineData("DF00000500", "A", "1000", "100", "500")]
+        [InlineData("DF00000500", "A", "546", "54", "500")]
         [InlineData("DF00001100", "A", "0", "0", "1100")]
         [InlineData("DF00000500", "M100", "500", "100", "500")]
+        [InlineData("", "F", "0", "0", "1100")]
         public void splitsVatAndTakesTheTaxFreeAmountFromCashKind(string cashKind, string tax, string amt, string vat, string taxFree)
         {
             ValvitraInput input = new ValvitraInput();
@@ -56,6 +57,14 @@ namespace RalreLix.Tests
             string request = convertInput(Pos.req(0, transCode, 1, cashKind, 2, "1000", 15, pointKind, 20, ezFlag), input);
             Assert.Equal(code, request.Substring(1, 2));
             Assert.Equal(transCode, input.trans_code);
+        }
+
+        [Theory]
+        [InlineData("J1^00^1100^03^^^^^^^^^A^^^^^^^^^;4518=2512", "J1\u001CB1100\u001CT\u001Cb\u001Cf\u001Cq4518=2512\u001Cj03")]
+        [InlineData("J4^00^1100^03^261201^12345678^^^^^^^^^^^^^^^^;4518=2512", "J4\u001CB1100\u001CC1201\u001Ca12345678\u001Cq4518=2512\u001Cj03")]
+        public void sendsTheJFramesAmountsAndCardInTheirOwnFields(string req, string request)
+        {
+            Assert.Equal(STX + request, convertInput(req, new ValvitraInput()));
         }
 
         [Theory]
