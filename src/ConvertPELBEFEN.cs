@@ -834,16 +834,16 @@ namespace RalreLix
 
             }
 
-            String EV_nation = "";
+            String recentRegNo = "";
             using (RegistryKey regKey = Registry.CurrentUser.OpenSubKey("Software\\VALVITRA_VAN\\VALVITRAOneCAP\\TCP"))
             {
                 if (regKey != null)
                 {
-                    object oTest = regKey.GetValue("RECENT_REGNO1");
+                    object regNo = regKey.GetValue("RECENT_REGNO1");
 
-                    if (oTest != null)
+                    if (regNo != null)
                     {
-                        EV_nation = Convert.ToString(oTest);
+                        recentRegNo = Convert.ToString(regNo);
                     }
                 }
             }
@@ -1126,7 +1126,7 @@ namespace RalreLix
                      new JProperty("RS16", valvitraOutput.responseDisplay),
                      new JProperty("RS17", valvitraOutput.noticeData),
                      new JProperty("RS18", "N"),
-                     new JProperty("RS19", EV_nation),
+                     new JProperty("RS19", recentRegNo),
                      new JProperty("RS20", valvitraOutput.signData),
                      new JProperty("RS21", valvitraOutput.simplePaymentCode)
                    );
@@ -1168,7 +1168,7 @@ namespace RalreLix
                      new JProperty("RS16", valvitraOutput.responseDisplay),
                      new JProperty("RS17", valvitraOutput.noticeData),
                      new JProperty("RS18", valvitraInput.isSign),
-                     new JProperty("RS19", EV_nation),
+                     new JProperty("RS19", recentRegNo),
                      new JProperty("RS20", valvitraOutput.signData),
                      new JProperty("RS21", valvitraOutput.simplePaymentCode)
                    );

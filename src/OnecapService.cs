@@ -16,9 +16,9 @@ namespace RalreLix
         public ValvitraOutput valvitraOutput;
         public Dictionary<string, string> transCodeDic;
         private String recvStr;
-        public OnecapService(HTTPServer websocketServer)
+        public OnecapService(HTTPServer httpServer)
         {
-            this.httpServer = websocketServer;
+            this.httpServer = httpServer;
             valvitraInput = new ValvitraInput();
             valvitraOutput = new ValvitraOutput();
             this.recvStr = "";
@@ -113,12 +113,12 @@ namespace RalreLix
                     {
                         string onecapexe = System.Windows.Forms.Application.StartupPath + @"\VALVITRAOneCAP.exe";
                         Process[] prc = Process.GetProcessesByName("VALVITRAOneCAP");
-                        bool onecapRunch = prc.Length != 0;
+                        bool onecapRunning = prc.Length != 0;
                         foreach(var item in prc)
                         {
                             item.Dispose();
                         }
-                        if (!onecapRunch)
+                        if (!onecapRunning)
                         {
                             httpServer.callTextEventHandler("[NOTIFY] : VALVITRAOneCAP 실행" + ex.Message);
                             Process.Start(onecapexe);
@@ -164,63 +164,63 @@ namespace RalreLix
 
         public void ErrorRes(string errorCode, string submsg)
         {
-            string exErrorCode = "";
+            string errorMessage = "";
             switch (errorCode)
             {
                 case "E10":
-                    exErrorCode = "내부 소켓 통신 오류";
+                    errorMessage = "내부 소켓 통신 오류";
                     break;
                 case "E80":
-                    exErrorCode = "OneCAP 타임아웃";
+                    errorMessage = "OneCAP 타임아웃";
                     break;
                 case "E81":
-                    exErrorCode = "리더기 오류";
+                    errorMessage = "리더기 오류";
                     break;
                 case "E82":
-                    exErrorCode = submsg;
+                    errorMessage = submsg;
                     break;
                 case "E83":
-                    exErrorCode = "무결성 체크 요망";
+                    errorMessage = "무결성 체크 요망";
                     break;
                 case "E84":
-                    exErrorCode = "서명패드 세팅 확인 요망";
+                    errorMessage = "서명패드 세팅 확인 요망";
                     break;
                 case "E85":
-                    exErrorCode = "서명 실패";
+                    errorMessage = "서명 실패";
                     break;
                 case "E86":
-                    exErrorCode = "핀패드 실패";
+                    errorMessage = "핀패드 실패";
                     break;
                 case "E87":
-                    exErrorCode = "리더기 취소";
+                    errorMessage = "리더기 취소";
                     break;
                 case "E88":
-                    exErrorCode = "핀패드 취소";
+                    errorMessage = "핀패드 취소";
                     break;
                 case "E89":
-                    exErrorCode = "직전거래 확인 해당거래 없음";
+                    errorMessage = "직전거래 확인 해당거래 없음";
                     break;
                 case "E90":
-                    exErrorCode = "현금IC 오류";
+                    errorMessage = "현금IC 오류";
                     break;
                 case "E91":
-                    exErrorCode = "리더기 타임아웃";
+                    errorMessage = "리더기 타임아웃";
                     break;
                 case "E92":
-                    exErrorCode = "리더기 거래정보요청 실패";
+                    errorMessage = "리더기 거래정보요청 실패";
                     break;
                 case "E93":
-                    exErrorCode = "거래 전 카드리딩 요망";
+                    errorMessage = "거래 전 카드리딩 요망";
                     break;
                 case "E94":
-                    exErrorCode = "무서명 기준금액 미만";
+                    errorMessage = "무서명 기준금액 미만";
                     break;
                 default:
-                    exErrorCode = "알수 없는 오류";
+                    errorMessage = "알수 없는 오류";
                     break;
             }
             JObject jobj = new JObject(new JProperty("SUC", "01"),
-                                        new JProperty("MSG", exErrorCode));
+                                        new JProperty("MSG", errorMessage));
             httpServer.sendData(jobj.ToString());
         }
         private static bool IsCallbackName(string name)
