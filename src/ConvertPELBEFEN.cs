@@ -12,10 +12,10 @@ namespace RalreLix
         public void convertInput(ValvitraInput valvitraInput, ValvitraOutput valvitraOutput, string input, ref string outputData)
         {
 
-            char SE = (char)28;
+            char SE = (char)Common.CAT_FS;
             char GS = (char)29;
-            char ETX = (char)3;
-            char STX = (char)2;  
+            char ETX = (char)Common.CAT_ETX;
+            char STX = (char)Common.CAT_STX;  
             
             String[] inputSplit = input.Split(new char[] { '^' });
 
@@ -109,7 +109,7 @@ namespace RalreLix
                             amt = amt - Convert.ToInt32(valvitraInput.tax_free);
                         }
 
-                        int tax = (int)(((double)ratio * amt) / ((double)ratio + 100));
+                        int tax = (int)(ratio * amt / (ratio + 100));
                         amt = amt - tax;
                         valvitraInput.amt = Convert.ToString(amt);
                         valvitraInput.tax = Convert.ToString(tax);
@@ -244,7 +244,7 @@ namespace RalreLix
                 outputData = STX + HTTPServer.transCodeDic[valvitraInput.trans_code]
                                       + SE + "B" + valvitraInput.amt //총합
                                       + SE + "D" //카드종류 건강카드 입력 X
-                                      + SE + "O" + valvitraInput.cust_id + "" + valvitraInput.tax //부가세
+                                      + SE + "O" + valvitraInput.cust_id + valvitraInput.tax //부가세
                                       + SE + "T" + valvitraInput.servfee
                                       + SE + "b" + valvitraInput.pin
                                       + SE + "f" + valvitraInput.tax_free //면세
@@ -289,9 +289,9 @@ namespace RalreLix
                     valvitraInput.trans_code = "M4L";
                     valvitraInput.isSign = "N";
                 }
-                if ((valvitraInput.cancel_date_pelbefen).Length == 6)
+                if (valvitraInput.cancel_date_pelbefen.Length == 6)
                 {
-                    valvitraInput.cancel_date = (valvitraInput.cancel_date_pelbefen).Substring(2, 4);
+                    valvitraInput.cancel_date = valvitraInput.cancel_date_pelbefen.Substring(2, 4);
                 }
                 if (valvitraInput.ezFlag.Length > 0)
                 {
@@ -369,9 +369,9 @@ namespace RalreLix
                     valvitraInput.cardInput = "A";
                     
                     
-                    if ((valvitraInput.cancel_date_pelbefen).Length == 6)
+                    if (valvitraInput.cancel_date_pelbefen.Length == 6)
                     {
-                        valvitraInput.cancel_date = (valvitraInput.cancel_date_pelbefen).Substring(2, 4);
+                        valvitraInput.cancel_date = valvitraInput.cancel_date_pelbefen.Substring(2, 4);
                     }
                     
                     outputData = STX + HTTPServer.transCodeDic[valvitraInput.trans_code] 
@@ -491,9 +491,9 @@ namespace RalreLix
             int data_pos = 0;
             int data_len = 0;
 
-            char SE = (char)28;
-            char ETX = (char)3;
-            char STX = (char)2;
+            char SE = (char)Common.CAT_FS;
+            char ETX = (char)Common.CAT_ETX;
+            char STX = (char)Common.CAT_STX;
 
             int len = input.Length;
 

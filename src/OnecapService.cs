@@ -40,7 +40,7 @@ namespace RalreLix
                 return;
             }
             //callbackName 추출
-            string callbackName = transUrlSplit[0].Substring(callbackIdx + 9 /*9 ("callback=".Length)*/);
+            string callbackName = transUrlSplit[0].Substring(callbackIdx + "callback=".Length);
             if (!IsCallbackName(callbackName))
             {
                 httpServer.ErrorRecv("E12");
@@ -55,7 +55,7 @@ namespace RalreLix
                 return;
             }
 
-            string jsonData = transUrlSplit[1].Substring(reqIdx + 4/*4 ("REQ=".Length)*/);
+            string jsonData = transUrlSplit[1].Substring(reqIdx + "REQ=".Length);
             AppConfig appConfig = new AppConfig();
             ConvertService convertService = appConfig.convertService();
             string convertOutputData = "";
