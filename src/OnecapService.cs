@@ -55,11 +55,11 @@ namespace RalreLix
                 return;
             }
 
-            string jsonData = transUrlSplit[1].Substring(reqIdx + "REQ=".Length);
+            string reqData = transUrlSplit[1].Substring(reqIdx + "REQ=".Length);
             AppConfig appConfig = new AppConfig();
             ConvertService convertService = appConfig.convertService();
             string convertOutputData = "";
-            convertService.convertInput(valvitraInput, valvitraOutput, jsonData, ref convertOutputData);
+            convertService.convertInput(valvitraInput, valvitraOutput, reqData, ref convertOutputData);
             httpServer.callTextEventHandler("[VALVITRAOneCAP Output] : " + convertOutputData);
 
             string onecapInputData = "";
