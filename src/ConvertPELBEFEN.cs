@@ -1,7 +1,4 @@
 using System;
-using System.Linq;
-using System.Net.Sockets;
-using System.Windows.Forms;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 

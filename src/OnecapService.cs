@@ -2,7 +2,6 @@ using System;
 using System.Net.Sockets;
 using System.Net;
 using Newtonsoft.Json.Linq;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using System.Text.RegularExpressions;
@@ -14,14 +13,11 @@ namespace RalreLix
         HTTPServer httpServer = null;
         public ValvitraInput valvitraInput;
         public ValvitraOutput valvitraOutput;
-        public Dictionary<string, string> transCodeDic;
-        private String recvStr;
         public OnecapService(HTTPServer httpServer)
         {
             this.httpServer = httpServer;
             valvitraInput = new ValvitraInput();
             valvitraOutput = new ValvitraOutput();
-            this.recvStr = "";
         }
 
         public void onMessage(string rawurl)
